@@ -1,0 +1,10 @@
+namespace Relay_Station.DataReceive
+{
+    /// <summary>
+    /// The receive side's interface; it has no members yet.
+    /// </summary>
+    interface IDataReceive
+    {
+    }
+
+}
