@@ -11,14 +11,15 @@ namespace Relay_Station.DataSend
         {
             get
             {
-                var ip = _serverUrl.Host;
-                var port = _serverUrl.Port;
+                var address = new Uri(_serverUrl.LocalPath.Trim());
+                var ip = address.Host;
+                var port = address.Port;
                 return $"{ip}:{port}";
             }
             set
             {
-                // The stored URI has an "activemq:" scheme prefix, and the getter reads its host
-                // and port back as "host:port".
+                // The stored URI has an "activemq:" scheme prefix, and the getter reads the host
+                // and port of the address after it back as "host:port".
                 _serverUrl = new Uri("activemq: tcp://" + value);
             }
         }
