@@ -11,7 +11,7 @@ namespace Relay_Station.DataSend
         {
             get
             {
-                var address = new Uri(_serverUrl.LocalPath.Trim());
+                var address = new Uri(_serverUrl.LocalPath);
                 var ip = address.Host;
                 var port = address.Port;
                 return $"{ip}:{port}";
@@ -20,7 +20,7 @@ namespace Relay_Station.DataSend
             {
                 // The stored URI has an "activemq:" scheme prefix, and the getter reads the host
                 // and port of the address after it back as "host:port".
-                _serverUrl = new Uri("activemq: tcp://" + value);
+                _serverUrl = new Uri("activemq:tcp://" + value);
             }
         }
 

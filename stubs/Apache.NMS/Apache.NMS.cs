@@ -42,7 +42,7 @@ namespace Apache.NMS
     {
         private readonly Uri _address;
 
-        public NMSConnectionFactory(Uri uri) { _address = new Uri(uri.LocalPath.Trim()); }
+        public NMSConnectionFactory(Uri uri) { _address = new Uri(uri.AbsolutePath); }
 
         public IConnection CreateConnection() => new StompConnection(_address.Host, _address.Port);
     }
