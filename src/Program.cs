@@ -85,7 +85,7 @@ namespace Relay_Station
                 foreach (var data in param.DataObjectList)
                 {
                     XElement innerElement = new XElement("Value");
-                    innerElement.SetAttributeValue("name", data.Name.ToString());
+                    innerElement.SetAttributeValue("name", data.Name);
                     innerElement.SetAttributeValue("type", data.DataType.ToString());
                     innerElement.Value = data.Data;
                     element.Add(innerElement);
